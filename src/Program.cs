@@ -9,7 +9,7 @@ namespace ATK3_Tool
     static class Program
     {
         /// <summary>
-        /// Retrieves the form from the IP address and writes the value of the field
+        /// Retrieves the form from the IP address and writes what getFieldValue returns for the field
         /// </summary>
         /// <param name="args">IP address, form and field</param>
         /// <returns>0 when written, 1 when the form is not ready, 2 for usage</returns>
