@@ -109,6 +109,8 @@ namespace ATK3_Tool
                 // it.
                 string[] args = { cmd, form };
 
+                // The earlier form is not ready until the worker has checked the new page.
+                ReadyForValues = false;
                 System.Threading.Thread runQuery = new System.Threading.Thread(executeCommand);
                 // This returns at once. DefaultForm and ReadyForValues change later on the worker
                 // thread, so callers must wait for ReadyForValues.
@@ -134,11 +136,15 @@ namespace ATK3_Tool
             try
             {
                 // A curl.exe in the bin folder under the current directory is used first.
-                // Otherwise the name is resolved from the search path.
+                // Otherwise the name is resolved from the search path and curl runs in the
+                // current directory.
                 string workingDir = Directory.GetCurrentDirectory() + "\\bin";
                 string curlPath = Path.Combine(workingDir, "curl.exe");
                 if (!File.Exists(curlPath))
+                {
                     curlPath = "curl.exe";
+                    workingDir = Directory.GetCurrentDirectory();
+                }
 
                 ProcessStartInfo pinfo = new ProcessStartInfo(curlPath, cmd);
                 pinfo.RedirectStandardOutput = true;
@@ -155,6 +161,8 @@ namespace ATK3_Tool
                 // This blocks until curl closes its output, so the whole page is read before the
                 // check.
                 string res = reader.ReadToEnd();
+                p.WaitForExit();
+                p.Dispose();
 
                 // For example, form "/a.htm" is accepted only if the page contains
                 // action="/a.htm".
@@ -175,7 +183,8 @@ namespace ATK3_Tool
             }
             catch (Exception e)
             {
-                // Errors are reported here and the earlier state is left as it was.
+                // Errors are reported here. The earlier form is left as it was, already marked not
+                // ready by getForm.
                 MessageBox.Show(e.Message + "\n" + e.StackTrace, "Error", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
         }

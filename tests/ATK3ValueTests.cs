@@ -64,15 +64,27 @@ namespace ATK3_Tool
         [Fact]
         public void PageOfAnotherFormClearsTheEarlierForm()
         {
-            ATK3Value value = new ATK3Value();
-            value.DefaultForm = "earlier page";
-            value.ReadyForValues = true;
-            value.DefaultIP = IP;
+            ATK3Value value = new ATK3Value("/audio.htm", IP);
+            for (int i = 0; i < 50 && !value.ReadyForValues; i++)
+                Thread.Sleep(100);
+            Assert.True(value.ReadyForValues);
             value.getForm("/status.htm");
+            Assert.False(value.ReadyForValues);
             for (int i = 0; i < 50 && value.DefaultForm != string.Empty; i++)
                 Thread.Sleep(100);
             Assert.Equal(string.Empty, value.DefaultForm);
             Assert.False(value.ReadyForValues);
+        }
+
+        [Fact]
+        public void CurlFromTheSearchPathFetchesTheForm()
+        {
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath("bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Directory.SetCurrentDirectory("pages");
+            ATK3Value value = new ATK3Value("/audio.htm", IP);
+            for (int i = 0; i < 50 && !value.ReadyForValues; i++)
+                Thread.Sleep(100);
+            Assert.True(value.ReadyForValues);
         }
 
         [Fact]
