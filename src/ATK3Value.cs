@@ -86,8 +86,7 @@ namespace ATK3_Tool
         /// <returns></returns>
         public string getFieldValue(string field)
         {
-            string field_value = this.DefaultForm;
-            return field_value;
+            return this.DefaultForm;
         }
 
         /// <summary>
@@ -156,11 +155,9 @@ namespace ATK3_Tool
                 p.StartInfo = pinfo;
                 p.Start();
 
-                StreamReader reader = p.StandardOutput;
-
                 // This blocks until curl closes its output, so the whole page is read before the
                 // check.
-                string res = reader.ReadToEnd();
+                string res = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 p.Dispose();
 
