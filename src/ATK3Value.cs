@@ -110,7 +110,7 @@ namespace ATK3_Tool
 
                 // The earlier form is not ready until the worker has checked the new page.
                 ReadyForValues = false;
-                System.Threading.Thread runQuery = new System.Threading.Thread(executeCommand);
+                Thread runQuery = new Thread(executeCommand);
                 // This returns at once. DefaultForm and ReadyForValues change later on the worker
                 // thread, so callers must wait for ReadyForValues.
                 runQuery.Start(args);
