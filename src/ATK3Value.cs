@@ -126,11 +126,11 @@ namespace ATK3_Tool
         /// <summary>
         /// Execute cURL command and update data
         /// </summary>
-        /// <param name="str"></param>
-        private void executeCommand(object str)
+        /// <param name="args"></param>
+        private void executeCommand(object args)
         {
-            string cmd = ((string[])str)[0];
-            string form = ((string[])str)[1];
+            string cmd = ((string[])args)[0];
+            string form = ((string[])args)[1];
 
             try
             {
