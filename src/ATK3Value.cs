@@ -50,7 +50,7 @@ namespace ATK3_Tool
         }
 
         /// <summary>
-        /// Construcotr for ATK3Value without args
+        /// Constructor for ATK3Value without args
         /// </summary>
         public ATK3Value()
         {
@@ -58,7 +58,7 @@ namespace ATK3_Tool
         }
 
         /// <summary>
-        /// Construcotr for ATK3Value with form to be retrieved
+        /// Constructor for ATK3Value with form to be retrieved
         /// </summary>
         /// <param name="form"></param>
         public ATK3Value(string form)
@@ -67,7 +67,7 @@ namespace ATK3_Tool
         }
 
         /// <summary>
-        /// Construcotr for ATK3Value with form to be retrieved (includes IP address)
+        /// Constructor for ATK3Value with form to be retrieved (includes IP address)
         /// </summary>
         /// <param name="form"></param>
         /// <param name="IP"></param>
